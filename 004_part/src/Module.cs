@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+using UDPSocketClient;
+
+internal class Module
+{
+    [System.Runtime.CompilerServices.FixedAddressValueType]
+    internal static int ZERO;
+    [System.STAThread]
+    internal static int Main(string[] args)
+    {
+        
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.Run(new FormUDPSocketClient());
+        return 0;
+    }
+}
