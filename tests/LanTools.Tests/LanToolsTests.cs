@@ -15,13 +15,12 @@ namespace LanTools.Tests
 {
     public class LanToolsTests
     {
-        static readonly PowerSupply Device = StartDevice();
+        static readonly PowerSupply Device = new PowerSupply();
 
-        static PowerSupply StartDevice()
+        //-- A static constructor, not a field initializer alone: it runs before any test, whether or not the test reads Device.
+        static LanToolsTests()
         {
-            PowerSupply device = new PowerSupply();
-            device.Start();
-            return device;
+            Device.Start();
         }
 
         //-- Runs a program's own Main with Console's input and output redirected; returns what it printed.
