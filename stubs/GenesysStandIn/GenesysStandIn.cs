@@ -70,7 +70,7 @@ namespace GenesysStandIn
             {
                 IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
                 byte[] reply = answer(udp.Receive(ref from));
-                if (reply != null && reply.Length > 0)
+                if (reply.Length > 0)  //-- empty: nothing to answer
                     udp.Send(reply, reply.Length, from);
             }
         }
@@ -126,7 +126,7 @@ namespace GenesysStandIn
         {
             if (call.Length < 56 || Word(call, 2) != 2 || Word(call, 3) != 100000
                 || Word(call, 4) != 2 || Word(call, 5) != 3)
-                return null;
+                return new byte[0];
             bool core = Word(call, 10) == 0x0607AF && Word(call, 11) == 1 && Word(call, 12) == 6;
             //-- xid, REPLY, MSG_ACCEPTED, verf AUTH_NULL of length 0, SUCCESS, port
             uint[] words = { Word(call, 0), 1, 0, 0, 0, 0, core ? (uint)VXI11_CORE_PORT : 0 };
