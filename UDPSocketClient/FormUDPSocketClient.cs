@@ -88,7 +88,7 @@ namespace UDPSocketClient
             this.label10 = new Label();
             this.TextBoxStatus = new TextBox();
             this.ButtonQuit = new Button();
-            ((Control)this).SuspendLayout();
+            this.SuspendLayout();
             this.label1.AutoSize = true;
             this.label1.Font = new Font("Verdana", 12.5f, FontStyle.Bold, GraphicsUnit.Point, (byte)0);
             var newLabel1locationToAssign = new Point(102, 21);
@@ -178,7 +178,7 @@ namespace UDPSocketClient
             var newSize11toAssign = new Size(110, 30);
             this.ButtonRun.Size = newSize11toAssign;
             this.ButtonRun.TabIndex = 2;
-            ((ButtonBase)this.ButtonRun).Text = "RUN";
+            this.ButtonRun.Text = "RUN";
             this.ButtonRun.UseVisualStyleBackColor = true;
             this.ButtonRun.Click += new EventHandler(this.ButtonRun_Click);
             this.label9.AutoSize = true;
@@ -227,14 +227,14 @@ namespace UDPSocketClient
             var newSizeToAssign = new Size(101, 27);
             this.ButtonQuit.Size = newSizeToAssign;
             this.ButtonQuit.TabIndex = 5;
-            ((ButtonBase)this.ButtonQuit).Text = "QUIT";
+            this.ButtonQuit.Text = "QUIT";
             this.ButtonQuit.UseVisualStyleBackColor = true;
             this.ButtonQuit.Click += new EventHandler(this.ButtonQuit_Click);
             SizeF sizeF = new SizeF(8f, 16f);
-            ((ContainerControl)this).AutoScaleDimensions = sizeF;
-            ((ContainerControl)this).AutoScaleMode = AutoScaleMode.Font;
+            this.AutoScaleDimensions = sizeF;
+            this.AutoScaleMode = AutoScaleMode.Font;
             Size size = new Size(471, 669);
-            ((Form)this).ClientSize = size;
+            this.ClientSize = size;
             this.Controls.Add(this.ButtonQuit);
             this.Controls.Add(this.TextBoxStatus);
             this.Controls.Add(this.label10);
@@ -251,73 +251,73 @@ namespace UDPSocketClient
             this.Controls.Add(this.label3);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
-            ((Control)this).Font = new Font("Verdana", 9.75f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
-            ((Form)this).FormBorderStyle = FormBorderStyle.FixedSingle;
+            this.Font = new Font("Verdana", 9.75f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
+            this.FormBorderStyle = FormBorderStyle.FixedSingle;
             Padding padding = new Padding(4);
-            ((Control)this).Margin = padding;
-            ((Form)this).MaximizeBox = false;
-            ((Control)this).Name = "FormUDPSocketClient";
-            ((Form)this).Text = "UDPSocketClient";
-            ((Form)this).Load += new EventHandler(this.FormUDPSocketClient_Load);
-            ((Control)this).ResumeLayout(false);
-            ((Control)this).PerformLayout();
+            this.Margin = padding;
+            this.MaximizeBox = false;
+            this.Name = "FormUDPSocketClient";
+            this.Text = "UDPSocketClient";
+            this.Load += new EventHandler(this.FormUDPSocketClient_Load);
+            this.ResumeLayout(false);
+            this.PerformLayout();
         }
 
         private void ButtonQuit_Click(object sender, EventArgs e)
         {
-            ((Form)this).Close();
+            this.Close();
         }
 
         private void ButtonRun_Click(object sender, EventArgs e)
         {
-            Socket socket = (Socket)null;
+            Socket socket = null;
             try
             {
                 this.TextBoxResponse.Text = "none";
-                ((Control)this.TextBoxResponse).Update();
+                this.TextBoxResponse.Update();
                 if (this.TextBoxIpAddress.Text == "")
                 {
                     this.TextBoxStatus.Text = "IP field is empty";
-                    ((Control)this.TextBoxStatus).Update();
+                    this.TextBoxStatus.Update();
                 }
                 else
                 {
                     if (!(this.TextBoxScpiCmd.Text == ""))
                     {
                         this.TextBoxStatus.Text = "Running";
-                        ((Control)this.TextBoxStatus).Update();
+                        this.TextBoxStatus.Update();
                         socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                         socket.Blocking = true;
                         socket.ReceiveTimeout = FormUDPSocketClient.RCV_TIME_OUT;
                         byte[] buffer;
                         IPEndPoint point = new IPEndPoint(Dns.GetHostEntry(this.TextBoxIpAddress.Text).AddressList[0], FormUDPSocketClient.PORT);
                         buffer = Encoding.ASCII.GetBytes(this.TextBoxScpiCmd.Text);
-                        socket.SendTo(buffer, (EndPoint)point);
+                        socket.SendTo(buffer, point);
                         int textLength = this.TextBoxScpiCmd.TextLength;
-                        if (FormUDPSocketClient.QUESTION_MARK == (int)buffer[textLength - 1])
+                        if (FormUDPSocketClient.QUESTION_MARK == buffer[textLength - 1])
                         {
                             buffer = new byte[FormUDPSocketClient.MAX_BUF_SIZE];
-                            EndPoint endpoint = (EndPoint)point;
+                            EndPoint endpoint = point;
                             socket.ReceiveFrom(buffer, ref endpoint);
                             this.TextBoxResponse.Text = Encoding.ASCII.GetString(buffer);
-                            ((Control)this.TextBoxResponse).Update();
+                            this.TextBoxResponse.Update();
                         }
                         socket.Close();
                         this.TextBoxStatus.Text = "Success";
-                        ((Control)this.TextBoxStatus).Update();
+                        this.TextBoxStatus.Update();
                         return;
                     }
                     this.TextBoxStatus.Text = "SCPI command field is empty";
-                    ((Control)this.TextBoxStatus).Update();
+                    this.TextBoxStatus.Update();
                 }
             }
             catch (Exception ex)
             {
                 string message = ex.Message;
                 this.TextBoxResponse.Text = "none";
-                ((Control)this.TextBoxResponse).Update();
+                this.TextBoxResponse.Update();
                 this.TextBoxStatus.Text = message;
-                ((Control)this.TextBoxStatus).Update();
+                this.TextBoxStatus.Update();
                 socket?.Close();
             }
         }
