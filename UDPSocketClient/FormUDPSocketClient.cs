@@ -63,10 +63,9 @@ namespace UDPSocketClient
 
         private void DisposeComponents()
         {
-            System.ComponentModel.Container container = this.components;
-            if (container != null)
+            if (this.components != null)
             {
-                ((IDisposable)container).Dispose();
+                this.components.Dispose();
             }
         }
 
@@ -230,11 +229,9 @@ namespace UDPSocketClient
             this.ButtonQuit.Text = "QUIT";
             this.ButtonQuit.UseVisualStyleBackColor = true;
             this.ButtonQuit.Click += new EventHandler(this.ButtonQuit_Click);
-            SizeF sizeF = new SizeF(8f, 16f);
-            this.AutoScaleDimensions = sizeF;
+            this.AutoScaleDimensions = new SizeF(8f, 16f);
             this.AutoScaleMode = AutoScaleMode.Font;
-            Size size = new Size(471, 669);
-            this.ClientSize = size;
+            this.ClientSize = new Size(471, 669);
             this.Controls.Add(this.ButtonQuit);
             this.Controls.Add(this.TextBoxStatus);
             this.Controls.Add(this.label10);
@@ -253,8 +250,7 @@ namespace UDPSocketClient
             this.Controls.Add(this.label1);
             this.Font = new Font("Verdana", 9.75f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
-            Padding padding = new Padding(4);
-            this.Margin = padding;
+            this.Margin = new Padding(4);
             this.MaximizeBox = false;
             this.Name = "FormUDPSocketClient";
             this.Text = "UDPSocketClient";
@@ -313,10 +309,9 @@ namespace UDPSocketClient
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
                 this.TextBoxResponse.Text = "none";
                 this.TextBoxResponse.Update();
-                this.TextBoxStatus.Text = message;
+                this.TextBoxStatus.Text = ex.Message;
                 this.TextBoxStatus.Update();
                 socket?.Close();
             }
