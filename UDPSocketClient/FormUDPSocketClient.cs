@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Net.Sockets;
 using System.Net;
 using System.Text;
@@ -32,12 +31,10 @@ namespace UDPSocketClient
         private static int RCV_TIME_OUT;
         private static int MAX_BUF_SIZE;
         private static int QUESTION_MARK;
-        private static int ZERO;
         private System.ComponentModel.Container components;
 
         static FormUDPSocketClient()
         {
-            ZERO = 0;
             QUESTION_MARK = 63;
             MAX_BUF_SIZE = 255;
             RCV_TIME_OUT = 10000;
@@ -321,9 +318,9 @@ namespace UDPSocketClient
         {
         }
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool flag)
+        protected override void Dispose(bool disposing)
         {
-                if (flag)
+                if (disposing)
                 {
                     try
                     {

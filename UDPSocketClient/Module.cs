@@ -3,8 +3,6 @@ using UDPSocketClient;
 
 internal class Module
 {
-    [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static int ZERO;
     [System.STAThread]
     internal static int Main(string[] args)
     {
