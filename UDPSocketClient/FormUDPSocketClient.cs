@@ -275,7 +275,7 @@ namespace UDPSocketClient
                 }
                 else
                 {
-                    if (!(this.TextBoxScpiCmd.Text == ""))
+                    if (this.TextBoxScpiCmd.Text != "")
                     {
                         this.TextBoxStatus.Text = "Running";
                         this.TextBoxStatus.Update();
