@@ -77,9 +77,9 @@ namespace TCPSocketCSCmdArray
                     Array.Clear(buff, 0, 256);
                     try
                     {
-                        int addrSent;
-                        addrSent = sender.Send(bytesToSend, bytesToSend.Length, SocketFlags.None);
-                        Console.WriteLine("{0}: Send {1} chars = \"{2}\"", Convert.ToString(nloop).PadLeft(4), Convert.ToString(addrSent).PadLeft(2), strCmdForm);
+                        int nSent;
+                        nSent = sender.Send(bytesToSend, bytesToSend.Length, SocketFlags.None);
+                        Console.WriteLine("{0}: Send {1} chars = \"{2}\"", Convert.ToString(nloop).PadLeft(4), Convert.ToString(nSent).PadLeft(2), strCmdForm);
                         // No return needed if the command issued was "Set" command
                         if (strCmdForm.IndexOf("?") >= 0)   // Is it "Get" command
                         {
